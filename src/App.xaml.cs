@@ -67,6 +67,8 @@ namespace WeatherBoard
             // comes ahead of base.OnStartup and the first window.
             Win32API.SetProcessDpiAwarenessContext(Win32API.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2);
             base.OnStartup(e);
+            // Shift_JIS (the holiday calendar page) needs the code-page encodings registered.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             // 入れ替え 2018.10.28
             try
             {

@@ -143,7 +143,7 @@ namespace WeatherBoard
                         dynamic one = tmp.Value;
                         Centers c = new Centers()
                         {
-                            code = one.Item,
+                            code = tmp.Key,
                             name = one.name,
                             enName = one.enName,
                             officeName = one.officeName,
@@ -166,7 +166,7 @@ namespace WeatherBoard
                         dynamic one = tmp.Value;
                         Offices c = new Offices()
                         {
-                            code = one.Item,
+                            code = tmp.Key,
                             name = one.name,
                             enName = one.enName,
                             officeName = one.officeName,
@@ -187,7 +187,7 @@ namespace WeatherBoard
                         dynamic one = tmp.Value;
                         Class10s c = new Class10s()
                         {
-                            code = one.Item,
+                            code = tmp.Key,
                             name = one.name,
                             enName = one.enName,
                             parent = one.parent
@@ -207,7 +207,7 @@ namespace WeatherBoard
                         dynamic one = tmp.Value;
                         Class15s c = new Class15s()
                         {
-                            code = one.Item,
+                            code = tmp.Key,
                             name = one.name,
                             enName = one.enName,
                             parent = one.parent
@@ -229,7 +229,7 @@ namespace WeatherBoard
                         dynamic one = tmp.Value;
                         Class20s c = new Class20s()
                         {
-                            code = one.Item,
+                            code = tmp.Key,
                             name = one.name,
                             enName = one.enName,
                             kana = one.kana,

@@ -158,12 +158,12 @@ namespace WeatherBoard
         }
 
         /// <summary>
-        /// Returns false when no handler is attached, when the index is negative, or when the text
-        /// is empty. An index above 2 would throw.
+        /// Returns false when no handler is attached, when the index is not a day (0 to 2), or when
+        /// the text is empty.
         /// </summary>
         public bool Speeking(int no)
         {
-            if (null != EventTalking && 0 <= no && _descri[no] != null && 0 < _descri[no].Length)
+            if (null != EventTalking && 0 <= no && no < _descri.Length && _descri[no] != null && 0 < _descri[no].Length)
             {
                 EventTalking(this, new Ctrl.TalkingArgs(_descri[no].Replace("℃", "ど").Replace("後", "のち")));
                 return true;

@@ -9,8 +9,8 @@ namespace GeoSearch
     {
         /// <summary>
         /// Column indexes are found by matching header names, so the CSV may list these columns in
-        /// any order; idx stays -1 until the header holds the key. This array is static, so indexes
-        /// set by one load carry over to the next load.
+        /// any order; idx stays -1 until the header holds the key. Each load resets the indexes
+        /// first, so a header that lacks a column fails even after an earlier good load.
         /// </summary>
         private static DataItem[] vData =
         {
@@ -32,6 +32,10 @@ namespace GeoSearch
         public bool LoadGeolonia(string path, out string msg)
         {
             msg = string.Empty;
+            foreach (DataItem di in vData)
+            {
+                di.idx = -1;
+            }
             try
             {
                 System.IO.StreamReader sr = new System.IO.StreamReader(path, Encoding.UTF8);
