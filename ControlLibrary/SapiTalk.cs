@@ -100,8 +100,8 @@ namespace ControlLibrary
                 {
                     _synth.SelectVoice(info.Name);
                 }
-                _synth.Rate = Math.Clamp(VoiceSetDlg.Rate, -10, 10);
-                _synth.Volume = Math.Clamp(VoiceSetDlg.Volume, 0, 100);
+                _synth.Rate = VoiceSetDlg.Rate;
+                _synth.Volume = VoiceSetDlg.Volume;
                 if (async)
                 {
                     _synth.SpeakAsync(text);

@@ -44,8 +44,6 @@ namespace ControlLibrary
             Enable = Active = false;
             try
             {
-                _engine?.Dispose();
-                _engine = null;
                 int lcid = int.Parse(lcidHex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
                 RecognizerInfo info = SpeechRecognitionEngine.InstalledRecognizers().FirstOrDefault(n => n.Culture.LCID == lcid);
                 if (info == null)

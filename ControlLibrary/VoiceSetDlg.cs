@@ -33,7 +33,7 @@ namespace ControlLibrary
             w.WriteEndElement();
         }
 
-        /// <summary>VoiceDlg 要素を読み込む (範囲外や読めない値は今の値のまま)</summary>
+        /// <summary>VoiceDlg 要素を読み込む (読めない値は今の値のまま、範囲外は範囲に収める)</summary>
         public static void LoadDlgInfo(XmlReader r)
         {
             ReadValues(r, (name, text) =>
@@ -42,11 +42,11 @@ namespace ControlLibrary
                 {
                     return;
                 }
-                if (name == "Rate" && -10 <= n && n <= 10)
+                if (name == "Rate")
                 {
                     Rate = n;
                 }
-                else if (name == "Volume" && 0 <= n && n <= 100)
+                else if (name == "Volume")
                 {
                     Volume = n;
                 }

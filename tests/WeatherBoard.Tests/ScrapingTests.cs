@@ -52,17 +52,17 @@ namespace WeatherBoard.Tests
             }
             p.Append("</tr><tr><th>降水確率</th><td>-/-/10/20</td><td>30</td><td>40</td><td>50</td><td>60</td><td>70</td><td>80</td><td>90</td></tr>");
             p.Append("<tr><th>信頼度</th><td>/</td><td>A</td><td>B</td><td>C</td><td>A</td><td>B</td><td>C</td><td>A</td></tr>");
-            p.Append("<tr><th>最高</th>");
-            for (int i = 0; i < 8; i++)
+            // Max row from 10, min row from 0: each cell holds the value and its range.
+            foreach (int low in new[] { 10, 0 })
             {
-                p.Append($"<td><div>{10 + i}</div><div>({8 + i}～{12 + i})</div></td>");
+                p.Append(0 < low ? "<tr><th>最高</th>" : "<tr><th>最低</th>");
+                for (int i = low; i < low + 8; i++)
+                {
+                    p.Append($"<td><div>{i}</div><div>({i - 2}～{i + 2})</div></td>");
+                }
+                p.Append("</tr>");
             }
-            p.Append("</tr><tr><th>最低</th>");
-            for (int i = 0; i < 8; i++)
-            {
-                p.Append($"<td><div>{i}</div><div>({i - 2}～{i + 2})</div></td>");
-            }
-            p.Append("</tr><tr><th></th></tr><tr><th></th></tr><tr><th></th></tr>");
+            p.Append("<tr><th></th></tr><tr><th></th></tr><tr><th></th></tr>");
             p.Append("<tr><th>平年値</th><td>降水量</td><td>10～30</td><td>1.2</td><td>10.5</td></tr></table>");
             p.Append("<table><tr><td class=\"forecast-sentence\"><p class=\"header\"></p><p>週の前半は晴れ。</p></td></tr></table></div>\"");
 
