@@ -342,9 +342,7 @@ namespace WeatherBoard
         /// <param name="type">表示種別</param>
         public void Animation(bool show, AnimationType type)
         {
-            _show = show;
-
-            if (_show)
+            if (show)
             {
                 ////表示アニメ開始
                 this.Visibility = Visibility.Visible;
@@ -352,6 +350,7 @@ namespace WeatherBoard
                 // full opacity.
                 if (AnimationType.None == type)
                 {
+                    _show = show;
                     this.Opacity = 1;
                     Active();
                     return;
@@ -359,11 +358,12 @@ namespace WeatherBoard
             }
 
             // A second request while this board is animating is dropped, including a hide that
-            // arrives during a show.
+            // arrives during a show; _show keeps the running animation's direction.
             if (_bAnimate)
             {
                 return;
             }
+            _show = show;
             lock (lockObj)
             {
                 _animation++;

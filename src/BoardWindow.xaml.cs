@@ -131,8 +131,8 @@ namespace WeatherBoard
         public void DpiChange(DpiScale oldDpi, DpiScale newDpi)
         {
             // The window is scaled to physical pixels with the old DPI, checked against the
-            // screen, and divided by the new DPI; at 1.5→1.0, Left 100 becomes 150 and is placed
-            // at 150.
+            // screen, and placed there; SetWindowPos takes physical pixels, so at 1.5, Left 100 is
+            // placed at 150.
             int left = (int)(this.Left * oldDpi.DpiScaleX);
             int top = (int)(this.Top * oldDpi.DpiScaleY);
             int right = (int)(left + Width * oldDpi.DpiScaleX);
@@ -141,7 +141,7 @@ namespace WeatherBoard
             Win32API.CheckScreen(ref left, ref top, ref right, ref bottom);
 
             Win32API.SetWindowPos(Handle, 0,
-                (int)(left / newDpi.DpiScaleX), (int)(top / newDpi.DpiScaleY),
+                left, top,
                 0, 0, Win32API.SWP_NOSIZE | Win32API.SWP_NOZORDER);
         }
         public void Position(DPoint pos)

@@ -281,7 +281,8 @@ namespace WeatherBoard
                     if (mi.Name == "_Main")
                     {
                         mi.IsCheckable  = true;
-                        mi.IsChecked    = _vBoard[0].Visibility == Visibility.Visible;
+                        // The board list is empty until the first forecast has loaded.
+                        mi.IsChecked    = 0 < _vBoard.Count && _vBoard[0].Visibility == Visibility.Visible;
                     }
                 }
             }
@@ -293,6 +294,8 @@ namespace WeatherBoard
         // ------------------------------------------------------------------
         private void Tray_Main_Click(object sender, RoutedEventArgs e)
         {
+            if(0 == _vBoard.Count)
+                return;
             var win = _vBoard[0];
             if(!win.Control.Disp)
             {

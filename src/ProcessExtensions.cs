@@ -16,9 +16,10 @@ namespace WeatherBoard {
             process.EnableRaisingEvents = true;
             process.Exited += (sender, args) => tcs.TrySetResult(null);
             if (cancellationToken != default(CancellationToken)) {
-                // The registration is never disposed; after cancellation the task becomes canceled
-                // while the process keeps running.
-                cancellationToken.Register(() => tcs.TrySetCanceled());
+                // The registration is disposed once the task ends; after cancellation the task
+                // becomes canceled while the process keeps running.
+                var registration = cancellationToken.Register(() => tcs.TrySetCanceled());
+                tcs.Task.ContinueWith(_ => registration.Dispose());
             }
 
             return process.HasExited ? Task.CompletedTask : tcs.Task;

@@ -312,9 +312,9 @@ namespace WeatherBoard {
             }
 
             string[] divDelimit = new[] { "<div" };
-            // Weather cells here are split on "<div" because the icon and the text sit in separate
-            // divs inside one cell; the slot at indx holds the text and the icon of the same day.
-            string[] col_weather8 = week[3].Split(divDelimit, StringSplitOptions.RemoveEmptyEntries);
+            // Weather cells are split on "<td", one slot a day; the icon and the text may sit in
+            // separate divs inside one cell, so the text is the first non-empty one of its divs.
+            string[] col_weather8 = week[3].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather8.Length < 8) {
                 return false;
             }
@@ -322,7 +322,10 @@ namespace WeatherBoard {
             string[] weat8 = new[] { "", "", "", "", "", "", "", "" };
             indx = 0;
             for (int i = 1; i < col_weather8.Length; i += 1, indx++) {
-                if ( !ControlLibrary.Libs.GetText(out weat8[indx], col_weather8[i], ">", "<") ) {
+                foreach (string s1 in col_weather8[i].Split(divDelimit, StringSplitOptions.RemoveEmptyEntries)) {
+                    if (ControlLibrary.Libs.GetText(out weat8[indx], s1, ">", "<") && 0 < weat8[indx].Length) {
+                        break;
+                    }
                     weat8[indx] = "";
                 }
                 if( !ControlLibrary.Libs.GetText(out weCode8[indx], col_weather8[i], "src=\"./img/",".svg\"")) {

@@ -38,7 +38,7 @@ namespace GeoSearch
             }
             try
             {
-                System.IO.StreamReader sr = new System.IO.StreamReader(path, Encoding.UTF8);
+                using System.IO.StreamReader sr = new System.IO.StreamReader(path, Encoding.UTF8);
                 char[] ch = { '"' };
                 int nParam = 0;
                 if (0 <= sr.Peek())

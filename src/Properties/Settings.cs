@@ -418,9 +418,9 @@ namespace WeatherBoard.Properties
 							TaskBarIcon = Libs.CheckValue( reader.ReadString(), TaskBarIcon );
 							break;
 						case "WinParam":
-							// An empty self-closing element is handled by the check in
-							// ReadXmlWin's loop instead of a nested read.
-							if ( XmlNodeType.EndElement != reader.NodeType )
+							// An empty self-closing element has no end element for ReadXmlWin's
+							// loop to stop at, so it is skipped.
+							if ( !reader.IsEmptyElement )
 							{
 								ReadXmlWin( reader );
 							}

@@ -68,13 +68,13 @@ namespace WeatherTrend
                     int start = 0;
                     while (true)
                     {
-                        // Each calendar block starts with one of two cell openings; the first kind
-                        // is searched first over the rest of the page, so blocks are collected by
-                        // whichever opening is found next, not strictly in page order.
+                        // Each calendar block starts with one of two cell openings; whichever
+                        // comes first in the rest of the page is taken, so blocks go in page order.
                         int tde = sr.IndexOf("<td valign=\"top\">", start); // 祝日以外
-                        if (tde < 0)
+                        int hol = sr.IndexOf("<td align=\"center\" ", start); // 祝日
+                        if (tde < 0 || (0 <= hol && hol < tde))
                         {
-                            tde = sr.IndexOf("<td align=\"center\" ", start); // 祝日
+                            tde = hol;
                         }
                         if (tde < 0)
                         {
@@ -153,6 +153,7 @@ namespace WeatherTrend
                                     {
                                         if (start == 0) // 先頭は日曜
                                         {
+                                            ++start;
                                             continue;
                                         }
                                         strName = "国民の休日";

@@ -46,9 +46,12 @@ namespace WeatherBoard.Tests
             p.Append("</tr><tr><th>天気</th>");
             string[] codes = { "100", "101", "200", "300", "201", "100", "400", "500" };
             string[] names = { "晴", "晴時々曇", "曇", "雨", "曇時々晴", "晴", "雪", "晴(夜)" };
+            // Even days hold the text and the icon in one div, odd days in a div each.
             for (int i = 0; i < 8; i++)
             {
-                p.Append($"<td><div class=\"weather\">{names[i]}<img src=\"./img/{codes[i]}.svg\"></div></td>");
+                p.Append(0 == i % 2
+                    ? $"<td><div class=\"weather\">{names[i]}<img src=\"./img/{codes[i]}.svg\"></div></td>"
+                    : $"<td><div><img src=\"./img/{codes[i]}.svg\"></div><div>{names[i]}</div></td>");
             }
             p.Append("</tr><tr><th>降水確率</th><td>-/-/10/20</td><td>30</td><td>40</td><td>50</td><td>60</td><td>70</td><td>80</td><td>90</td></tr>");
             p.Append("<tr><th>信頼度</th><td>/</td><td>A</td><td>B</td><td>C</td><td>A</td><td>B</td><td>C</td><td>A</td></tr>");
@@ -112,6 +115,7 @@ namespace WeatherBoard.Tests
             Assert.Equal("13", data.GetTemper(week.temperatur.max, 0));
             Assert.Equal("(1～5)", data.GetTemper(week.temperatur.min, 1));
             Assert.Equal("500", data.WeekData.vDay8[7].weCode);
+            Assert.Equal("雪", data.WeekData.vDay8[6].weathers);
             Assert.Equal("-/-/10/20", data.WeekData.vDay8[0].pops);
 
             Assert.Equal("10～30", data.RAverage);
