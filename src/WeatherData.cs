@@ -326,7 +326,6 @@ namespace WeatherBoard {
                     if (ControlLibrary.Libs.GetText(out weat8[indx], s1, ">", "<") && 0 < weat8[indx].Length) {
                         break;
                     }
-                    weat8[indx] = "";
                 }
                 if( !ControlLibrary.Libs.GetText(out weCode8[indx], col_weather8[i], "src=\"./img/",".svg\"")) {
                     weCode8[indx] = "";
