@@ -325,14 +325,11 @@ namespace WeatherBoard
             // reports whether that happened.
             if(1 < _vBoard.Count)
             {
-                if(1 < _vBoard.Count)
+                var win = _vBoard.Last();
+                if(win!=null)
                 {
-                    var win = _vBoard.Last();
-                    if(win!=null)
-                    {
-                        Board_EventActive(win.Control);
-                        win.Activate();
-                    }
+                    Board_EventActive(win.Control);
+                    win.Activate();
                 }
                 return true;
             }
@@ -805,7 +802,7 @@ namespace WeatherBoard
             Placement(false);
 
             // 表示アニメーション ------------------------------
-            for(int i=0; i<8; i++)
+            for(int i=0; i<App.Max1Days; i++)
             {
                 Board_EventDisp(this, new DispEventArgs(BoardType._1Days, true, i,-1,-1 ,AnimationType.Auto));
             }
@@ -1090,7 +1087,7 @@ namespace WeatherBoard
         private void OneDayDisp(int day)
         {
             // Only day indexes 0 to 7 exist, and anything else is ignored.
-            if(0 > day || 8 <= day)
+            if(0 > day || App.Max1Days <= day)
                 return;
 
             if(isDisp(BoardType._1Days, day))
@@ -1112,7 +1109,7 @@ namespace WeatherBoard
         {
             if(disp)
             {
-                for(int i=0; i<8; i++)
+                for(int i=0; i<App.Max1Days; i++)
                 {
                     // OneDays is a bit mask of the day boards to restore, with bit i meaning day
                     // i. For example, 0b101 (5) reopens days 0 and 2.
@@ -1131,7 +1128,7 @@ namespace WeatherBoard
                 // Hiding rebuilds the mask from the boards that are visible right now. This lets
                 // the next show bring back the same set.
                 Properties.Settings.Default.OneDays = 0;
-                for(int i=0; i<8; i++)
+                for(int i=0; i<App.Max1Days; i++)
                 {
                     if(isDisp(BoardType._1Days, i))
                     {
@@ -1348,7 +1345,7 @@ namespace WeatherBoard
                 case BoardType._1Days:
                     // The day-board menu entry counts as shown if any of the eight day boards is
                     // visible.
-                    for(int i=0; i<8; i++)
+                    for(int i=0; i<App.Max1Days; i++)
                     {
                         if(isDisp(BoardType._1Days, i))
                             return true;
@@ -1428,28 +1425,22 @@ namespace WeatherBoard
         {
             // The modifier decides the action. Shift creates a desktop link for this location,
             // Ctrl adds the app to startup, Alt removes it, and no modifier does nothing.
-            int mis = Keyboard.Modifiers == ModifierKeys.Alt ? 2: (
+            int action = Keyboard.Modifiers == ModifierKeys.Alt ? 2: (
                         Keyboard.Modifiers == ModifierKeys.Shift ? 0 : (
                         Keyboard.Modifiers == ModifierKeys.Control ? 1 : -1));
 
-            switch(mis)
+            switch(action)
             {
                 case 0:
-                    var ln1 = App.Weather.LocalName + ".lnk";
-                    var sf1 = Environment.SpecialFolder.DesktopDirectory;
-                    OnCreateShortcut(ln1, sf1);
+                    OnCreateShortcut(App.Weather.LocalName + ".lnk", Environment.SpecialFolder.DesktopDirectory);
                     break;
                 case 1:
-                    var ln2 = "WeatherBoard.lnk";
-                    var sf2 = Environment.SpecialFolder.Startup;
-                    OnCreateShortcut(ln2, sf2);
+                    OnCreateShortcut("WeatherBoard.lnk", Environment.SpecialFolder.Startup);
                     ControlLibrary.MsgBox.Show((Window)null, "スタートアップに登録しました。",
                         Title, MessageBoxButton.OK, MessageBoxImage.Information);
                     break;
                 case 2:
-                    var ln3 = "WeatherBoard.lnk";
-                    var sf3 = Environment.SpecialFolder.Startup;
-                    OnDelShortcut(ln3, sf3);
+                    OnDelShortcut("WeatherBoard.lnk", Environment.SpecialFolder.Startup);
                     break;
                 default:
                     break;
@@ -1798,7 +1789,7 @@ namespace WeatherBoard
             if(BoardType._6Hour1 == e.Type)
             {
                 BoardClose(BoardType._6Hour);
-                BoardClose(e.Index == 0 ? BoardType._6Hour1: BoardType._6Hour1, e.Index==0 ? 1 : 0);
+                BoardClose(BoardType._6Hour1, e.Index==0 ? 1 : 0);
                 Board_EventDisp(this, new DispEventArgs(e.Type, true, e.Index,-1,-1, AnimationType.Auto));
             }
         }
@@ -1891,7 +1882,7 @@ namespace WeatherBoard
         {
             foreach(var b in _vBoard)
             {
-                (b.Control as BoardControl).OnVoiceSetting();
+                b.Control.OnVoiceSetting();
             }
         }
 
