@@ -15,7 +15,7 @@ namespace WeatherBoard
         {
             col = Color.FromArgb(0, 0, 0, 0);
             if (null == str || 0 == str.Length) return false;
-            col = (Color)ColorConverter.ConvertFromString(@str);
+            col = (Color)ColorConverter.ConvertFromString(str);
             return true;
         }
         /// <summary>

@@ -237,7 +237,6 @@ namespace WeatherBoard
                         };
                         Class20sList.Add(c);
                     }
-                    long count = 0;
                     // Walks office, then class10s, then class15s, then class20s. Only class20
                     // entries reached through this chain become place codes, in the order the
                     // children lists give them.
@@ -314,7 +313,6 @@ namespace WeatherBoard
                         } 
                         // Every office gets an entry, even one whose place list v is empty.
                         wd.RegionCode.Add(regdata);
-                        count += regdata.v.Count;
                     }
                     // The bool result is ignored. Geometry failing to load does not mark the
                     // request as failed.

@@ -215,7 +215,7 @@ namespace WeatherBoard
 				}
 			}
 
-			if (!((sender as ComboBox) is ComboBox comboBox)) return;
+			if (!(sender is ComboBox comboBox)) return;
 
 			var colorData = (ColorData)comboBox.SelectedItem;
 			if (colorData == null) return;
@@ -287,7 +287,7 @@ namespace WeatherBoard
 			if (comboBox == null) return;
 
 			// Only the background combo uses the list that includes Transparent.
-			var back = (comboBox.Name == "comboBack") ? true : false;
+			var back = comboBox.Name == "comboBack";
 
 			// The colour is added and selected without applying it, because the flag is off. It is
 			// then applied explicitly by ChangeColor.

@@ -51,9 +51,7 @@ namespace WeatherBoard
                 return;
             }
 
-            System.DateTime day;
-            day = data.Day3Data.today;
-            day = day.AddDays(i);
+            System.DateTime day = data.Day3Data.today.AddDays(i);
 
             Common.Day(day1, string.Format("{0:M月}", day), day);
             Common.SetImage(img1, data.GetImageURL(week.weCode));

@@ -55,8 +55,7 @@ namespace WeatherBoard
             local.Text = $"{data.AreaName}の天気";
             dtime.Text = string.Format("{0:H時mm分} 発表", data.PublicTime);
 
-            System.DateTime day;
-            day = data.Day3Data.today;
+            System.DateTime day = data.Day3Data.today;
 
             var week = data.WeekData.vDay8[0];
             Common.Day(day1, App.ToDay + " ", day);

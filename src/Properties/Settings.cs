@@ -449,7 +449,6 @@ namespace WeatherBoard.Properties
 		private void WriteXmlWin(XmlWriter writer)
 		{
 			writer.WriteStartElement( "WinParam" );
-			int n = 0;
 			foreach ( WindowParam win in WinList )
 			{
 				// Dialog windows for colour, local and city selection and unknown types are never
@@ -462,8 +461,7 @@ namespace WeatherBoard.Properties
 					writer.WriteStartElement( "Param" );
 					// The type is stored as its enum number, so reordering BoardType would remap
 					// saved windows.
-					n = (int)win._type;
-					writer.WriteElementString( "Type", string.Format( "{0}", n ) );
+					writer.WriteElementString( "Type", string.Format( "{0}", (int)win._type ) );
 					writer.WriteElementString( "Index", string.Format( "{0}", win._index ) );
 					writer.WriteElementString( "Pos", string.Format( "{0}", win._pos ) );
 					// "f" gives two decimals, so a scale such as 1.234 is saved as 1.23.
