@@ -74,25 +74,25 @@ namespace WeatherBoard
             {
                 // Moves settings left under the older folder and file name to the current one; any
                 // failure is swallowed so startup carries on either way.
-                var ain = "WeatherBord";
-                var aub = "WeatherBoard";
-                string OldPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "MelvoLia\\" + ain);
+                var oldName = "WeatherBord";
+                var newName = "WeatherBoard";
+                string OldPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "MelvoLia\\" + oldName);
                 if (Directory.Exists(OldPath))
                 {
-                    var NewPath = OldPath.Replace(ain, aub);
+                    var NewPath = OldPath.Replace(oldName, newName);
                     Directory.Move(OldPath, NewPath);
 
-                    string File1 = Path.Combine(NewPath, ain + ".xml");
-                    var File2 = Path.Combine(NewPath, aub + ".xml");
+                    string File1 = Path.Combine(NewPath, oldName + ".xml");
+                    var File2 = Path.Combine(NewPath, newName + ".xml");
                     // Runs only after the folder move, so both paths point inside the renamed
                     // folder.
                     File.Move(File1, File2);
 
                     // ショートカットのリンク更新。
-                    File1 = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Startup), ain + ".lnk");
+                    File1 = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Startup), oldName + ".lnk");
                     if (File.Exists(File1))
                     {
-                        File2 = File1.Replace(ain + ".lnk", aub + ".lnk");
+                        File2 = File1.Replace(oldName + ".lnk", newName + ".lnk");
                         ShortCut.Move(File1, File2);
                     }
                 }
@@ -107,17 +107,17 @@ namespace WeatherBoard
             string appKey;
 
             // コマンドパラメータ処理
-            foreach (string col in e.Args)
+            foreach (string arg in e.Args)
             {
                 // Arguments are lower-cased and '-' is turned into '/', so "-AREA:x" and "/area:x"
                 // both match; a later argument overrides an earlier one.
-                string cmd = col.ToLower().Replace("-", "/");
-                int esc = cmd.IndexOf("/area:");
-                if (0 <= esc)
-                    AreaCode = cmd.Substring(esc + 6).Trim();
-                esc = cmd.IndexOf("/code:");
-                if (0 <= esc)
-                    LocalCode = cmd.Substring(esc + 6).Trim();
+                string cmd = arg.ToLower().Replace("-", "/");
+                int pos = cmd.IndexOf("/area:");
+                if (0 <= pos)
+                    AreaCode = cmd.Substring(pos + 6).Trim();
+                pos = cmd.IndexOf("/code:");
+                if (0 <= pos)
+                    LocalCode = cmd.Substring(pos + 6).Trim();
             }
 
             // 二重起動防止

@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Input;
 using Ctrl = ControlLibrary;
 
-/// @file board.cs
+/// @file BoardControl.cs
 /// @brief 電光掲示板の共通処理
 /// @date 2017/12/6 
 
@@ -264,12 +264,12 @@ namespace WeatherBoard
 
         protected void Local(object obj, bool local = true)
         {
-            var obox = obj as Button;
-            if (null == obox)
+            var button = obj as Button;
+            if (null == button)
             {
                 return;
             }
-            EventLocal?.Invoke(this, new PointEventArgs(obox.PointToScreen(new Point(0.0, 0.0)), true, local));
+            EventLocal?.Invoke(this, new PointEventArgs(button.PointToScreen(new Point(0.0, 0.0)), true, local));
         }
 
         /// <summary>
@@ -432,55 +432,55 @@ namespace WeatherBoard
             {
                 _rotation.CenterX = this.Width / 2.0;
                 _rotation.CenterY = this.Height / 2.0;
-                DoubleAnimation Rotate = new DoubleAnimation();
-                Rotate.From = 0;
-                Rotate.To = 360;
-                Rotate.Duration = duration;
-                Rotate.BeginTime = delay;
-                Rotate.EasingFunction = easing;
-                Storyboard.SetTarget(Rotate, _rotation);
-                Storyboard.SetTargetProperty(Rotate, new PropertyPath("Angle"));
-                _rotation.BeginAnimation(RotateTransform.AngleProperty, Rotate);
+                DoubleAnimation rotate = new DoubleAnimation();
+                rotate.From = 0;
+                rotate.To = 360;
+                rotate.Duration = duration;
+                rotate.BeginTime = delay;
+                rotate.EasingFunction = easing;
+                Storyboard.SetTarget(rotate, _rotation);
+                Storyboard.SetTargetProperty(rotate, new PropertyPath("Angle"));
+                _rotation.BeginAnimation(RotateTransform.AngleProperty, rotate);
             }
 
             if (bScaleX)
             {
-                DoubleAnimation ScaleX = new DoubleAnimation();
+                DoubleAnimation scaleX = new DoubleAnimation();
                 // Scales between 0.2 and the saved Rate, so a board shown at 1.5 grows from 0.2 to
                 // 1.5.
-                ScaleX.From = _show ? 0.2 : Rate;
-                ScaleX.To = _show ? Rate : 0.2;
-                ScaleX.Duration = duration;
-                ScaleX.BeginTime = delay;
-                ScaleX.EasingFunction = easing;
-                Storyboard.SetTarget(ScaleX, _scale);
-                Storyboard.SetTargetProperty(ScaleX, new PropertyPath("ScaleX"));
-                _scale.BeginAnimation(ScaleTransform.ScaleXProperty, ScaleX);
+                scaleX.From = _show ? 0.2 : Rate;
+                scaleX.To = _show ? Rate : 0.2;
+                scaleX.Duration = duration;
+                scaleX.BeginTime = delay;
+                scaleX.EasingFunction = easing;
+                Storyboard.SetTarget(scaleX, _scale);
+                Storyboard.SetTargetProperty(scaleX, new PropertyPath("ScaleX"));
+                _scale.BeginAnimation(ScaleTransform.ScaleXProperty, scaleX);
             }
 
             if (bScaleY)
             {
-                DoubleAnimation ScaleY = new DoubleAnimation();
-                ScaleY.From = _show ? 0.2 : Rate;
-                ScaleY.To = _show ? Rate : 0.2;
-                ScaleY.Duration = duration;
-                ScaleY.BeginTime = delay;
-                ScaleY.EasingFunction = easing;
-                Storyboard.SetTarget(ScaleY, _scale);
-                Storyboard.SetTargetProperty(ScaleY, new PropertyPath("ScaleY"));
-                _scale.BeginAnimation(ScaleTransform.ScaleYProperty, ScaleY);
+                DoubleAnimation scaleY = new DoubleAnimation();
+                scaleY.From = _show ? 0.2 : Rate;
+                scaleY.To = _show ? Rate : 0.2;
+                scaleY.Duration = duration;
+                scaleY.BeginTime = delay;
+                scaleY.EasingFunction = easing;
+                Storyboard.SetTarget(scaleY, _scale);
+                Storyboard.SetTargetProperty(scaleY, new PropertyPath("ScaleY"));
+                _scale.BeginAnimation(ScaleTransform.ScaleYProperty, scaleY);
             }
 
-            DoubleAnimation Opacity = new DoubleAnimation();
-            Opacity.From = _show ? 0 : 1;
-            Opacity.To = _show ? 1 : 0;
-            Opacity.Duration = duration;
-            Opacity.BeginTime = delay;
-            Opacity.EasingFunction = easing;
+            DoubleAnimation opacity = new DoubleAnimation();
+            opacity.From = _show ? 0 : 1;
+            opacity.To = _show ? 1 : 0;
+            opacity.Duration = duration;
+            opacity.BeginTime = delay;
+            opacity.EasingFunction = easing;
 
-            Storyboard.SetTarget(Opacity, this);
-            Storyboard.SetTargetProperty(Opacity, new PropertyPath("Opacity"));
-            storyboard.Children.Add(Opacity);
+            Storyboard.SetTarget(opacity, this);
+            Storyboard.SetTargetProperty(opacity, new PropertyPath("Opacity"));
+            storyboard.Children.Add(opacity);
             storyboard.Completed += new EventHandler(OpacityCompleted);
             storyboard.Begin(this);
         }

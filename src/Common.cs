@@ -59,13 +59,12 @@ namespace WeatherBoard
             // before any Run is added.
             Task.Run( async () => { xRed = await Anniversary.isHoliday( dt ); } ).Wait();
 
-            int n = (int)dt.DayOfWeek;
-			// DayOfWeek 0 is Sunday and 6 is Saturday; holidays and Sundays share red, Saturdays
-			// alone get blue.
-			if ( xRed || 0 == n || 6 == n )
+            DayOfWeek n = dt.DayOfWeek;
+			// Holidays and Sundays share red; Saturdays alone get blue.
+			if ( xRed || DayOfWeek.Sunday == n || DayOfWeek.Saturday == n )
 			{
 				block.Inlines.Add( new Run( string.Format("{0}{1:d日(}", str, dt ) ) );
-				if ( xRed || 0 == n )
+				if ( xRed || DayOfWeek.Sunday == n )
 				{
 					block.Inlines.Add( new Run( string.Format("{0:ddd}", dt ) ) { Foreground = Brushes.Red } );
 				}

@@ -79,9 +79,9 @@ namespace WeatherBoard
 		{
 			// A "-" temperature is left out of the speech, but its line break is still added
 			// below.
-			string tmp1 = "-" != lodeg.Text ? data.MinTemper( lodeg.Text ).Replace( App.MINTEMP, "朝の最低気温は、" ) : "";
-			string tmp2 = "-" != hideg.Text ? data.MaxTemper( hideg.Text ).Replace( App.MAXTEMP, "日中の最高気温は、" ) : "";
-			string wav1 = "" != wave.Text ? "\n波は、" + wave.Text : "";
+			string minTemp = "-" != lodeg.Text ? data.MinTemper( lodeg.Text ).Replace( App.MINTEMP, "朝の最低気温は、" ) : "";
+			string maxTemp = "-" != hideg.Text ? data.MaxTemper( hideg.Text ).Replace( App.MAXTEMP, "日中の最高気温は、" ) : "";
+			string waves = "" != wave.Text ? "\n波は、" + wave.Text : "";
 			string rain = "";
 			// A slot shown as "-" has no value and is dropped from the speech instead of being
 			// read as a number.
@@ -99,7 +99,7 @@ namespace WeatherBoard
 			}
 			// Example: 東京の天気, then 6月1日土曜日は、晴れ, followed by the rain slots, wind, waves and
 			// temperatures, ending in でしょう。.
-			return string.Format( "{0}の天気\n{1:M月d日dddd}は、{2}\n", data.LocalName, date, forecast.Text ) + rain + wind.Text + wav1 + "\n" + tmp1 + "\n" + tmp2 + "でしょう。";
+			return string.Format( "{0}の天気\n{1:M月d日dddd}は、{2}\n", data.LocalName, date, forecast.Text ) + rain + wind.Text + waves + "\n" + minTemp + "\n" + maxTemp + "でしょう。";
 		}
 
 		public void SetToolTip( string msg )

@@ -175,8 +175,8 @@ namespace WeatherBoard {
             }
 
             // 天気マーク
-            string[] ObjArray = new[] { "<td" };
-            string[] col_weather = week[3].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            string[] tdDelimit = new[] { "<td" };
+            string[] col_weather = week[3].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather.Length < 3) {
                 return false;
             }
@@ -191,7 +191,7 @@ namespace WeatherBoard {
             }
 
             // 天気概要
-            col_weather = week[4].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather = week[4].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather.Length < 3) {
                 return false;
             }
@@ -204,7 +204,7 @@ namespace WeatherBoard {
             }
 
             // 風
-            col_weather = week[5].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather = week[5].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather.Length < 3) {
                 return false;
             }
@@ -222,7 +222,7 @@ namespace WeatherBoard {
             // Index 0 is not accepted as a match, which is harmless because the row always starts
             // with attribute text.
             if( 0 < week[6].IndexOf("波")) {
-                col_weather = week[6].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+                col_weather = week[6].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
                 if (col_weather.Length < 3) {
                     return false;
                 }
@@ -236,7 +236,7 @@ namespace WeatherBoard {
             }
 
             // 降水確率
-            col_weather = week[fst].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather = week[fst].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             // Rain chance has four time slots per day for three days (12 cells), indexed as
             // day*4+slot in the copy loop below.
             if (col_weather.Length < 8) {
@@ -251,7 +251,7 @@ namespace WeatherBoard {
             }
 
             // 気温
-            col_weather = week[fst+3].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather = week[fst+3].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather.Length < 5) {
                 return false;
             }
@@ -314,7 +314,7 @@ namespace WeatherBoard {
             string[] divDelimit = new[] { "<div" };
             // Weather cells are split on "<td", one slot a day; the icon and the text may sit in
             // separate divs inside one cell, so the text is the first non-empty one of its divs.
-            string[] col_weather8 = week[3].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            string[] col_weather8 = week[3].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather8.Length < 8) {
                 return false;
             }
@@ -331,7 +331,7 @@ namespace WeatherBoard {
                     weCode8[indx] = "";
                 }
             }
-            col_weather8 = week[4].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather8 = week[4].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather8.Length < 8) {
                 return false;
             }
@@ -342,7 +342,7 @@ namespace WeatherBoard {
                     pops8[indx] = "";
                 }
             }
-            col_weather8 = week[5].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather8 = week[5].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather8.Length < 8) {
                 return false;
             }
@@ -353,7 +353,7 @@ namespace WeatherBoard {
                     reliability8[indx] = "";
                 }
             }
-            col_weather8 = week[6].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather8 = week[6].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather8.Length < 8) {
                 return false;
             }
@@ -372,7 +372,7 @@ namespace WeatherBoard {
                 }
                 temp8[indx] = str.TrimEnd();
             }
-            col_weather8 = week[7].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather8 = week[7].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if (col_weather8.Length < 8) {
                 return false;
             }
@@ -411,7 +411,7 @@ namespace WeatherBoard {
             }
 
             // 降水・気温の平均、取得日付リストの切り出し
-            col_weather8 = week[11].Split(ObjArray, StringSplitOptions.RemoveEmptyEntries);
+            col_weather8 = week[11].Split(tdDelimit, StringSplitOptions.RemoveEmptyEntries);
             if ( col_weather8.Length < 5) {
                 return false;
             }
