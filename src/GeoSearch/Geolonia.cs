@@ -193,14 +193,14 @@ namespace GeoSearch
             string url = "https://geolonia.github.io/japanese-addresses/api/ja/" + area2 + "/" + city2 + ".json";
             string str = await GetHtml(url);
 
-            List<Data> vData = new List<Data>();
+            List<Data> vResult = new List<Data>();
             try
             {
                 dynamic json = Codeplex.Data.DynamicJson.Parse(str);
 
                 foreach (var v in json)
                 {
-                    vData.Add(
+                    vResult.Add(
                         new Data
                         {
                             Area = area,
@@ -212,9 +212,9 @@ namespace GeoSearch
                        );
                 }
             }
-            catch (Exception) { return vData; }
+            catch (Exception) { return vResult; }
 
-            return vData;
+            return vResult;
         }
         /// <summary>
         /// True only when the area is in the index and its city list holds an exact match for the

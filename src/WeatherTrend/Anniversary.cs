@@ -59,19 +59,19 @@ namespace WeatherTrend
             try
             {
                 // The calendar page is read as Shift_JIS.
-                string sr = await ControlLibrary.Libs.GetHtmlData(uri, Encoding.GetEncoding("shift_jis"));
+                string html = await ControlLibrary.Libs.GetHtmlData(uri, Encoding.GetEncoding("shift_jis"));
                 string[] skip = { "</tr>" };
                 string[] split = { "</td>" };
-                if (!string.IsNullOrEmpty(sr))
+                if (!string.IsNullOrEmpty(html))
                 {
-                    List<string> ary = new List<string>();
+                    List<string> blocks = new List<string>();
                     int start = 0;
                     while (true)
                     {
                         // Each calendar block starts with one of two cell openings; whichever
                         // comes first in the rest of the page is taken, so blocks go in page order.
-                        int tde = sr.IndexOf("<td valign=\"top\">", start); // 祝日以外
-                        int hol = sr.IndexOf("<td align=\"center\" ", start); // 祝日
+                        int tde = html.IndexOf("<td valign=\"top\">", start); // 祝日以外
+                        int hol = html.IndexOf("<td align=\"center\" ", start); // 祝日
                         if (tde < 0 || (0 <= hol && hol < tde))
                         {
                             tde = hol;
@@ -80,18 +80,18 @@ namespace WeatherTrend
                         {
                             break;
                         }
-                        int end = sr.IndexOf("</center></div></td>", tde);
+                        int end = html.IndexOf("</center></div></td>", tde);
                         if (end < 0)
                         {
                             break;
                         }
-                        ary.Add(sr.Substring(tde, end - tde));
+                        blocks.Add(html.Substring(tde, end - tde));
                         // The next search starts at this block's end marker, so each block is
                         // taken once.
                         start = end;
                     }
                     bool umi = false;
-                    foreach (string a in ary)
+                    foreach (string a in blocks)
                     {
                         int nMonth = 0;
                         // The month number is the text between the ">" before "月</strong>" and
