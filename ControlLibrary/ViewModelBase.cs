@@ -1,18 +1,9 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-
 namespace ControlLibrary
 {
     /// <summary>
-    /// プロパティ変更通知の基底クラス
+    /// 設定クラスの基底 (Settings が継承する)
     /// </summary>
-    public class ViewModelBase : INotifyPropertyChanged
+    public class ViewModelBase
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged([CallerMemberName] string name = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
     }
 }
